@@ -15,7 +15,7 @@ namespace TwittibotWPF
 		
 		public BaseClass() 
 		{
-			strSQLConnectionString = @"Data Source=dbserver.example;Initial Catalog=twittibot;User=sa;Password=YOUR_DB_PASSWORD";
+			strSQLConnectionString = Properties.Settings.Default.ConnectionString;
 			this.oSQLConnection = new SqlConnection(strSQLConnectionString.ToString());
 
 
