@@ -41,10 +41,10 @@ namespace TwittibotWPF.Tests
 			Assert.Equal("", oTwittibot.ErrorMessage);
 			DataTable dtMarked = new DataTable();
 			new SqlDataAdapter("SELECT Title, URL FROM RelationshipLinks WHERE DateLastTweeted IS NOT NULL", this.oSQLConnection).Fill(dtMarked);
-			Assert.Equal(1, dtMarked.Rows.Count);
-			Assert.Equal(1, oTimeLineItems.Count);
-			Assert.Equal(dtMarked.Rows[0]["Title"] + " " + dtMarked.Rows[0]["URL"], oTimeLineItems[0].TweetText);
-			Assert.Equal("poster", oTimeLineItems[0].ScreenName);
+			DataRow drMarked = (DataRow)Assert.Single(dtMarked.Rows);
+			TimeLineItem oTimeLineItem = (TimeLineItem)Assert.Single(oTimeLineItems);
+			Assert.Equal(drMarked["Title"] + " " + drMarked["URL"], oTimeLineItem.TweetText);
+			Assert.Equal("poster", oTimeLineItem.ScreenName);
 		}
 
 		[Fact]
@@ -56,7 +56,7 @@ namespace TwittibotWPF.Tests
 			oTwittibot.Tweet();
 
 			Assert.NotEqual("", oTwittibot.ErrorMessage);
-			Assert.Equal(0, new Twittibot().GetTimeLineItems().Count);
+			Assert.Empty(new Twittibot().GetTimeLineItems());
 		}
 
 		[Fact]
@@ -64,7 +64,7 @@ namespace TwittibotWPF.Tests
 		{
 			Run("INSERT INTO RelationshipLinks (ID, Title, URL) VALUES (@p0, @p1, @p2)", 1, "First", "http://example.com/1");
 
-			Assert.Equal(0, new Twittibot().GetTimeLineItems().Count);
+			Assert.Empty(new Twittibot().GetTimeLineItems());
 		}
 	}
 }
