@@ -18,6 +18,7 @@ namespace SqlServer
 	{
 		static readonly SqliteConnection oDatabase = new SqliteConnection("Data Source=:memory:");
 		static readonly Dictionary<string, string> dicProcedures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		static readonly byte[] abCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 		static readonly Regex rxProcedure = new Regex(@"^(?:\s*--[^\n]*)*\s*CREATE\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?.*?\bAS\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 		public static void Main(string[] args)
@@ -92,7 +93,7 @@ namespace SqlServer
 						{
 							// LOGIN7: the default collation (SqlClient sends it with each nvarchar parameter),
 							// LOGINACK for TDS 7.4, then DONE.
-							WriteToken(oWriter, 0xE3, w => w.Write(new byte[] { 7, 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 }));
+							WriteToken(oWriter, 0xE3, w => { w.Write(new byte[] { 7, 5 }); w.Write(abCollation); w.Write((byte)0); });
 							WriteToken(oWriter, 0xAD, w => { w.Write(new byte[] { 1, 0x74, 0, 0, 4 }); WriteBVarChar(w, "SqlServer stand-in"); w.Write(new byte[] { 16, 0, 0, 0 }); });
 							WriteDone(oWriter, 0xFD, 0, 0, 0);
 						}
@@ -213,7 +214,7 @@ namespace SqlServer
 				ablnInt[i] = oSet.Rows.All(aoRow => aoRow[i] is long || aoRow[i] is DBNull);
 				oWriter.Write(0);
 				oWriter.Write((ushort)1);
-				oWriter.Write(ablnInt[i] ? new byte[] { 0x26, 4 } : new byte[] { 0xE7, 0x40, 0x1F, 0x09, 0x04, 0xD0, 0x00, 0x34 });
+				oWriter.Write(ablnInt[i] ? new byte[] { 0x26, 4 } : new byte[] { 0xE7, 0x40, 0x1F }.Concat(abCollation).ToArray());
 				WriteBVarChar(oWriter, oSet.Names[i]);
 			}
 			foreach (object[] aoRow in oSet.Rows)
