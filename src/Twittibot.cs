@@ -58,6 +58,11 @@ namespace TwittibotWPF
 			{
 				this.mstrErrorMessage += Ex.Message.ToString();
 			}
+			finally
+			{
+				oSQLComm.Dispose();
+				this.SetSQLConnection(false);
+			}
 
 
 		}
@@ -251,18 +256,25 @@ namespace TwittibotWPF
 		}
 		/// <summary>
 		/// The order matters. First the account, then the link (which sets the text and record ID),
-		/// then the post, then the date update. Each step catches its own errors, so later steps
-		/// still run.
+		/// then the post, then the date update. Each step catches its own errors and adds them to
+		/// ErrorMessage; after a failed step nothing is posted or marked.
 		/// </summary>
 		public void Tweet()
 		{
 
 			try
 			{
+				int iErrorLength = this.mstrErrorMessage.Length;
 				GetTwitterAccount();
 				GetRelationshipLinks();
-				UpdateTwitter();
-				SetDateLastTweeted();
+				if (this.mstrErrorMessage.Length == iErrorLength)
+				{
+					UpdateTwitter();
+				}
+				if (this.mstrErrorMessage.Length == iErrorLength)
+				{
+					SetDateLastTweeted();
+				}
 			}
 			catch (Exception Ex)
 			{
