@@ -49,7 +49,6 @@ namespace TwittibotWPF
 		/// </summary>
 		public Int32 InitializeFiveMinuteCountdown(DateTime StartDate)
 		{
-			DateTime dtStartDate = new DateTime();
 			int iMinutes = 0;
 			int iReturn = 0;
 			TimeSpan TimeDifference = new TimeSpan();
@@ -57,8 +56,7 @@ namespace TwittibotWPF
 			
 			try
 			{
-				dtStartDate = StartDate;
-				iMinutes = GetNextFiveMinuteInterval(dtStartDate.Minute);
+				iMinutes = GetNextFiveMinuteInterval(StartDate.Minute);
 				// A value of 60 means the next mark is the top of the following hour.
 				if (iMinutes == 60)
 				{
